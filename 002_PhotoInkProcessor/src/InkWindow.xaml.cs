@@ -29,6 +29,7 @@ namespace PhotoInkProcessor
         PhotoProcessor slideShowProcessor = PhotoProcessor.FindByName("FENRIMEX.SlideShow");
         Spray spray;
         bool isErasing;
+        const int MinFrameSize = 10;
 
         ObservableCollection<Photo> images = new ObservableCollection<Photo>();
 
@@ -126,6 +127,35 @@ namespace PhotoInkProcessor
         private void DesignerCanvas_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             didMove = true;
+        }
+
+        /// <summary>
+        /// Moves the sticker frame on DesignerCanvas. The drag comes in the frame's turned axes,
+        /// so it is turned back into the canvas's.
+        /// </summary>
+        private void OnFrameMove(object sender, DragDeltaEventArgs e)
+        {
+            Point delta = layoutRect.RenderTransform.Transform(new Point(e.HorizontalChange, e.VerticalChange));
+            Canvas.SetLeft(layoutRect, Canvas.GetLeft(layoutRect) + delta.X);
+            Canvas.SetTop(layoutRect, Canvas.GetTop(layoutRect) + delta.Y);
+        }
+
+        /// <summary>
+        /// Sizes the frame from its bottom-right corner; ci keeps it within the photo area.
+        /// </summary>
+        private void OnFrameResize(object sender, DragDeltaEventArgs e)
+        {
+            ci.HorizontalSize = Math.Max(MinFrameSize, ci.HorizontalSize + (int)e.HorizontalChange);
+            ci.VerticalSize = Math.Max(MinFrameSize, ci.VerticalSize + (int)e.VerticalChange);
+        }
+
+        /// <summary>
+        /// Turns the frame about its top-left corner so that its top edge points at the mouse.
+        /// </summary>
+        private void OnFrameTurn(object sender, DragDeltaEventArgs e)
+        {
+            Point mouse = Mouse.GetPosition(DesignerCanvas);
+            ci.Angle = Math.Atan2(mouse.Y - Canvas.GetTop(layoutRect), mouse.X - Canvas.GetLeft(layoutRect)) * 180 / Math.PI;
         }
 
         private void listViewImages_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)

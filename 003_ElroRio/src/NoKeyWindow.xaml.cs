@@ -22,8 +22,16 @@ namespace ElroRio
             this.WindowStyle = WindowStyle.None;
         }
 
+        /// <summary>
+        /// Keeps the entered customer key in the saved UserData.
+        /// </summary>
         private void buttonSubmit_Click(object sender, RoutedEventArgs e)
         {
+            UserData userData = UserData.Load();
+            userData.UserKey = TextBoxCustomerKey.Text;
+            userData.Save();
+            if (RegistrationCompleteEvent != null)
+                RegistrationCompleteEvent();
         }
     }
 }

@@ -69,6 +69,9 @@ namespace ElroRio
         {
             if (this.BindingGroup.CommitEdit())
             {
+                (this.DataContext as UserData).Save();
+                if (RegistrationCompleteEvent != null)
+                    RegistrationCompleteEvent();
             }
         }
 

@@ -611,8 +611,8 @@ namespace ElroRioUI
         {
             //folder to watch
             var folder = bg.GetUserValue<string>(this, "FolderToWatch");
-            // Image folder 1 is the only required folder. It is rejected only when null or empty.
-            if (string.IsNullOrEmpty(folder))
+            // Image folder 1 is the only required folder. It is rejected when blank or whitespace.
+            if (string.IsNullOrWhiteSpace(folder))
             {
                 errorMessage = "Image folder 1 is a required field, please enter";
                 return false;

@@ -66,7 +66,7 @@ namespace ElroRioUI
             this.Loaded += new RoutedEventHandler(KioskConfig_Loaded);
 
             // The slide show is paused while the dialog is open. Every way out that returns to the
-            // kiosk must resume it, and Cancel does not.
+            // kiosk resumes it: Run, Cancel and Exit.
             if (slideShowProcessor != null)
             {
                 slideShowProcessor.Pause();
@@ -168,6 +168,10 @@ namespace ElroRioUI
 
         private void buttonCancel_Click(object sender, RoutedEventArgs e)
         {
+            if (slideShowProcessor != null)
+            {
+                slideShowProcessor.Resume();
+            }
             DialogResult = false;
             // DialogResult is set first, but CancelEdit still runs because setting it only closes
             // the window once this handler returns.
@@ -255,7 +259,7 @@ namespace ElroRioUI
                 if (n is IValidateSettings)
                 {
                     vse.Add(n as IValidateSettings);
-                    if ((n as IValidateSettings).Validate(bg, out errorMessage) == false)
+                    if ((n as IValidateSettings).Validate(bg, ref errorMessage) == false)
                     {
                         isValid = false;
                         break;
@@ -271,7 +275,7 @@ namespace ElroRioUI
                 
                 foreach (var pxSettings in PhotoLib.PhotoProcessor.AllProcessors.Select(p=>p.Settings).Except(settingsInUI))
                 {
-                    if (pxSettings.ValidateUntouched(out errorMessage) == false)
+                    if (pxSettings.ValidateUntouched(ref errorMessage) == false)
                     {
                         isValid = false;
                         break;

@@ -432,6 +432,11 @@ namespace ElroRioUI
 		private void WrapPanel_Initialized(object sender, EventArgs e)
 		{
 			wp = sender as WrapPanel;
+			// A drag starts on the grid. Once it scrolls, this control captures the mouse, and
+			// captured events no longer pass the panel, so moves and the release are handled here.
+			wp.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(wp_PreviewMouseLeftButtonDown);
+			this.PreviewMouseMove += new MouseEventHandler(wp_PreviewMouseMove);
+			this.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(wp_PreviewMouseLeftButtonUp);
 		}
 
 		Boolean mouseDownFlag = false;
@@ -442,6 +447,7 @@ namespace ElroRioUI
 		WrapPanel wp = null;
 		private void wp_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
+			mouseDownFlag = false;
 			if (this.IsMouseCaptured)
 			{
 				this.Cursor = this.savedCursor;

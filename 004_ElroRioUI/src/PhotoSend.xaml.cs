@@ -325,6 +325,14 @@ namespace ElroRioUI
             Next(this);
         }
 
+        /// <summary>
+        /// A button of xExternalWindowProviders: opens its processor's own window on the photo.
+        /// </summary>
+        void OnExternalWindowClick(object sender, RoutedEventArgs e)
+        {
+            ((sender as Button).DataContext as PhotoProcessor).OpenEnhanceWindow();
+        }
+
         public void Clear()
         {
             DetailImage.Effect = null;

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace PhotoInkProcessor
+{
+    public partial class InkSettingsUI : ResourceDictionary
+    {
+        public InkSettingsUI()
+        {
+            InitializeComponent();
+        }
+    }
+}
