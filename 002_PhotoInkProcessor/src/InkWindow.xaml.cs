@@ -444,18 +444,19 @@ namespace PhotoInkProcessor
 
             IAppConfig config = PhotoProcessor.Default<InkProcessor>().Settings.AppConfig;
 
+            // Select the newly added photo in the viewer: the path is recorded before the file
+            // exists, so the viewer selects the copy when its watcher adds it.
+            PhotoProcessor.PhotoDatabase.SelectNewlyAddedPhoto(strNewFileName);
+
             // Save the ink canvas to the image file.
             photo.ProcessPhotoWithOverlay(config, inkCanvas, strNewFileName, true);
 
-            // Closing waits until the viewer's database knows the new file, so it can be selected.
+            // Closing waits until the viewer's database knows the new file.
             // BeginInvoke runs the closing work on the window's thread, where DialogResult is set.
             Utilities.WaitUntilCondition(IsNewPhotoInDatabase, () =>
             {
                 Dispatcher.BeginInvoke(new Action(() => 
                 {
-                    // Select the newly added photo in the viewer.
-                    PhotoProcessor.PhotoDatabase.SelectNewlyAddedPhoto(strNewFileName);
-
                     if (slideShowProcessor != null)
                     {
                         slideShowProcessor.Resume();
