@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using System.ComponentModel;
+using PhotoLib;
 
 namespace ElroRio
 {
@@ -68,13 +69,11 @@ namespace ElroRio
         {
             get
             {
-                // The path is built once per process. The folder under common application data is
-                // created on first use, so Save does not fail for a missing directory.
+                // The path is built once per process. ClassIO.AppDataFolder creates the folder on
+                // first use, so Save does not fail for a missing directory.
                 if (string.IsNullOrEmpty(userFile))
                 {
-                    string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ElroRio");
-                    if (!Directory.Exists(path)) Directory.CreateDirectory(path);
-                    userFile = System.IO.Path.Combine(path, "UserData.xml");
+                    userFile = System.IO.Path.Combine(ClassIO.AppDataFolder, "UserData.xml");
                 }
                 return userFile;
             }
