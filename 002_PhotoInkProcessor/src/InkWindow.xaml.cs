@@ -387,7 +387,7 @@ namespace PhotoInkProcessor
             {
                 strNewFileName = String.Format("{0}_{1}", name, i);
                 strNewFileName = System.IO.Path.Combine(dir, strNewFileName);
-                strNewFileName = System.IO.Path.ChangeExtension(strNewFileName, ext);
+                strNewFileName = strNewFileName + ext;
                 if (!System.IO.File.Exists(strNewFileName))
                 {
                     break;
