@@ -210,6 +210,7 @@ namespace ElroRioUI
             set
             {
                 promptTextColor = value;
+                Notify("PromptTextColor");
             }
         }
 
@@ -219,6 +220,7 @@ namespace ElroRioUI
             set
             {
                 buttonBackColor = value;
+                Notify("ButtonBackColor");
             }
         }
 

@@ -594,11 +594,11 @@ namespace ElroRioUI
 			{
 				if (!IsMediaSupported(e.FullPath))
 					return;
-				newPhoto = new Photo();
+				var newPhoto = new Photo();
 				// Dropping the "thumbs\" segment maps a thumbnail to its source file. For example,
 				// "C:\p\thumbs\a.jpg" becomes "C:\p\a.jpg".
 				newPhoto.FullPath = e.FullPath.Replace("thumbs\\", "");
-				if (File.Exists(newPhoto.FullPath))
+				if (!File.Exists(newPhoto.FullPath))
 					return;
 				newPhoto.FileTimeStamp = File.GetLastWriteTime(newPhoto.FullPath);
 				ClassIO.CheckDate(newPhoto.FileTimeStamp);
@@ -628,9 +628,9 @@ namespace ElroRioUI
 			{
 				if (!IsMediaSupported(e.FullPath))
 					return;
-				newPhoto = new Photo();
+				var newPhoto = new Photo();
 				newPhoto.FullPath = e.FullPath.Replace("thumbs\\", "");
-				if (File.Exists(newPhoto.FullPath))
+				if (!File.Exists(newPhoto.FullPath))
 					return;
 				newPhoto.FileTimeStamp = File.GetLastWriteTime(newPhoto.FullPath);
 				ClassIO.CheckDate(newPhoto.FileTimeStamp);
@@ -694,7 +694,6 @@ namespace ElroRioUI
 					if (count >= maxPolls)
 						return false;
 				}
-				count++;
 			} while (!reached);
 			// The configured delay is added only after the file is stable, so a slow writer waits
 			// out both the polling and the delay.
@@ -773,18 +772,15 @@ namespace ElroRioUI
 		{
 			try
 			{
-				// inCreate stops a second create, or the create raised from watcher_Changed, from
-				// starting while one is still polling and building its thumbnail. newPhoto is one
-				// shared field, and this guard keeps it from being overwritten.
-				if (inCreate)
-					return;
-				foreach (var pt in images)
-				{
-					if (pt.FullPath.ToLower() == e.FullPath.ToLower())
+				// The list is read under the lock that guards every change to it.
+				lock (this)
+					foreach (var pt in images)
 					{
-						return;
+						if (pt.FullPath.ToLower() == e.FullPath.ToLower())
+						{
+							return;
+						}
 					}
-				}
 				if (!IsMediaSupported(e.FullPath))
 					return;
 
@@ -792,8 +788,14 @@ namespace ElroRioUI
 				if (thumbDelay < 0)
 					thumbDelay = 0;
 
-				newPhoto = new Photo();
-				inCreate = true;
+				// Each create has its own newPhoto, so creates of other files, from either watcher,
+				// run side by side. inCreate holds the paths still polling and building their
+				// thumbnail: a second create of the same file, or the create raised from
+				// watcher_Changed, returns here.
+				var newPhoto = new Photo();
+				lock (this)
+					if (!inCreate.Add(e.FullPath))
+						return;
 				newPhoto.FullPath = e.FullPath;
 				newPhoto.FileTimeStamp = File.GetLastWriteTime(newPhoto.FullPath);
 				if (PollForStableFile(e.FullPath, thumbDelay, 600))
@@ -837,21 +839,23 @@ namespace ElroRioUI
 			}
 			catch (System.Exception ex)
 			{
-
+				ClassIO.WriteLine(null, string.Format("ERROR: {0}: {1}", e.FullPath, ex.Message), true);
 			}
-			inCreate = false;
+			lock (this)
+				inCreate.Remove(e.FullPath);
 		}
 
 		/// <summary>
 		/// A change is handled as a remove followed by a re-add, so the entry and its thumbnail are
-		/// rebuilt. Changes that arrive while a create is running are ignored.
+		/// rebuilt. Changes to a file whose create is still running are ignored.
 		/// </summary>
 		void watcher_Changed(object sender, FileSystemEventArgs e)
 		{
 			if (!IsMediaSupported(e.FullPath))
 				return;
-			if (inCreate)
-				return;
+			lock (this)
+				if (inCreate.Contains(e.FullPath))
+					return;
 			watcher_Deleted(sender, e);
 			watcher_Created(sender, e);
 		}
@@ -890,8 +894,7 @@ namespace ElroRioUI
 			}
 		}
 		private Photo delPhoto = null;
-		private Photo newPhoto = null;
-		private bool inCreate = false;
+		private HashSet<string> inCreate = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
 
 

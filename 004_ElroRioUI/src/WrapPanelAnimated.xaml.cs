@@ -105,12 +105,12 @@ namespace ElroRioUI
                 // Position the element in the current row.
                 element.Arrange(new Rect(0, 0, element.DesiredSize.Width, element.DesiredSize.Height));
                 
-                // Compose hands off from the current animated value, so a child already moving
+                // SnapshotAndReplace starts from the current animated value, so a child already moving
                 // glides from where it is to the new slot instead of jumping to its old target
-                // first.
-                Trans.BeginAnimation(TranslateTransform.XProperty, new DoubleAnimation(rowWidth, _AnimationLength), HandoffBehavior.Compose); 
+                // first, and the animation it replaces is let go rather than held on the property.
+                Trans.BeginAnimation(TranslateTransform.XProperty, new DoubleAnimation(rowWidth, _AnimationLength), HandoffBehavior.SnapshotAndReplace); 
                 
-                Trans.BeginAnimation(TranslateTransform.YProperty, new DoubleAnimation(totalHeight, _AnimationLength), HandoffBehavior.Compose); 
+                Trans.BeginAnimation(TranslateTransform.YProperty, new DoubleAnimation(totalHeight, _AnimationLength), HandoffBehavior.SnapshotAndReplace); 
                 
 
                 rowWidth += element.DesiredSize.Width;
