@@ -93,6 +93,8 @@ namespace ElroRio
             }
             catch (Exception)
             {
+                // OnStartup's handler logs the error and shuts the application down.
+                throw;
             }
         }
 
