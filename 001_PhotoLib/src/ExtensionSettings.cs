@@ -34,10 +34,13 @@ namespace PhotoLib
         [XmlIgnore]
         public bool CanProcessPhotos
         {
-            // Throws NullReferenceException when no live AppConfig is available.
+            // False when no live AppConfig is available.
             get
             {
-                return AppConfig.CanProcessPhotos;
+                if (AppConfig != null)
+                    return AppConfig.CanProcessPhotos;
+                else
+                    return false;
             }
         }
 
