@@ -68,7 +68,7 @@ namespace ElroRioUI
                 return finalSize;
             }
 
-            TranslateTransform Trans = null;
+            TranslateTransform transform = null;
 
             double rowWidth = 0;
             double maxHeight = 0;
@@ -80,15 +80,15 @@ namespace ElroRioUI
 
                 // A child whose RenderTransform is some other type gets it replaced here, losing
                 // that transform.
-                Trans = element.RenderTransform as TranslateTransform;
+                transform = element.RenderTransform as TranslateTransform;
 
                 // If this is the first time that arrange has been called on this control, then the children will not have
                 // Transforms attached.  We will attach them now.
-                if (Trans == null)
+                if (transform == null)
                 {
                     element.RenderTransformOrigin = new System.Windows.Point(0, 0);
-                    Trans = new TranslateTransform();
-                    element.RenderTransform = Trans;
+                    transform = new TranslateTransform();
+                    element.RenderTransform = transform;
                 }
 
 
@@ -108,9 +108,9 @@ namespace ElroRioUI
                 // SnapshotAndReplace starts from the current animated value, so a child already moving
                 // glides from where it is to the new slot instead of jumping to its old target
                 // first, and the animation it replaces is let go rather than held on the property.
-                Trans.BeginAnimation(TranslateTransform.XProperty, new DoubleAnimation(rowWidth, _AnimationLength), HandoffBehavior.SnapshotAndReplace); 
+                transform.BeginAnimation(TranslateTransform.XProperty, new DoubleAnimation(rowWidth, _AnimationLength), HandoffBehavior.SnapshotAndReplace); 
                 
-                Trans.BeginAnimation(TranslateTransform.YProperty, new DoubleAnimation(totalHeight, _AnimationLength), HandoffBehavior.SnapshotAndReplace); 
+                transform.BeginAnimation(TranslateTransform.YProperty, new DoubleAnimation(totalHeight, _AnimationLength), HandoffBehavior.SnapshotAndReplace); 
                 
 
                 rowWidth += element.DesiredSize.Width;

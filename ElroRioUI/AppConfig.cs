@@ -441,9 +441,9 @@ namespace ElroRioUI
                     // Each processor then keeps its default settings, linked back to this config.
                     settings.LoadExtensions();
 
-                    foreach (var button in PhotoProcessor.AllProcessors)
+                    foreach (var processor in PhotoProcessor.AllProcessors)
                     {
-                        button.Settings.AppConfig = settings;
+                        processor.Settings.AppConfig = settings;
                     }
                 }
 
@@ -493,11 +493,11 @@ namespace ElroRioUI
         [System.Xml.Serialization.XmlElement(ElementName = "ExtensionSettings")]
         public string ExtensionSettingsData
         {
-            get { return EncryptExtensionsSettings(); }
-            set { DecryptExtensionsSettings(value); }
+            get { return SerializeExtensionsSettings(); }
+            set { DeserializeExtensionsSettings(value); }
         }
 
-        private void DecryptExtensionsSettings(string value)
+        private void DeserializeExtensionsSettings(string value)
         {
             // Deserialization builds this object without the plug-ins. They must exist before
             // saved entries can be matched to processors by ID.
@@ -512,21 +512,21 @@ namespace ElroRioUI
                 // Holds a whole serialized XML document stored as escaped text. Value returns it
                 // unescaped, ready for the serializer.
                 var settings = eachExtension.Element("Settings").Value;
-                var sType = eachExtension.Attribute("Type").Value;
-                var Type = System.Type.GetType(sType);
-                var intName = eachExtension.Attribute("ID").Value; ;
+                var typeName = eachExtension.Attribute("Type").Value;
+                var settingsType = System.Type.GetType(typeName);
+                var id = eachExtension.Attribute("ID").Value;
 
-                var proc = PhotoProcessor.AllProcessors.FirstOrDefault(p => p.InternalName == intName);
+                var proc = PhotoProcessor.AllProcessors.FirstOrDefault(p => p.InternalName == id);
 
                 //processor was found
                 if (proc != null)
                 {
                     //fix settings type
-                    Type = proc.Settings.GetType();
+                    settingsType = proc.Settings.GetType();
 
                     using (var sr = new System.IO.StringReader(settings))
                     {
-                        System.Xml.Serialization.XmlSerializer xmlser = new System.Xml.Serialization.XmlSerializer(Type);
+                        System.Xml.Serialization.XmlSerializer xmlser = new System.Xml.Serialization.XmlSerializer(settingsType);
                         IExtensionSettings s = (IExtensionSettings)xmlser.Deserialize(sr);
                         // The link back to this config is set before Init, so the processor gets
                         // settings that already point here.
@@ -537,7 +537,7 @@ namespace ElroRioUI
             }
         }
 
-        private string EncryptExtensionsSettings()
+        private string SerializeExtensionsSettings()
         {
             // Writes one Extension element per loaded processor, with attributes ID and Type. If
             // no plug-ins are loaded, the result is an empty ExtensionData element.
@@ -576,16 +576,16 @@ namespace ElroRioUI
 
             foreach (var fInfo in extDir.GetFiles("*.dll"))
             {
-                var ass = proxy.GetAssembly(fInfo.FullName);
+                var assembly = proxy.GetAssembly(fInfo.FullName);
 
                 // Files that ProxyDomain cannot load are skipped.
-                if (ass == null)
+                if (assembly == null)
                 {
                     continue;
                 }
                 // GetInterface matches on the interface's name. Only the first exported type that
                 // implements it in each DLL is used.
-                Type procType = ass.GetExportedTypes().FirstOrDefault(p => p.GetInterface("IPhotoProcessor") != null);
+                Type procType = assembly.GetExportedTypes().FirstOrDefault(p => p.GetInterface("IPhotoProcessor") != null);
 
                 if (procType != null && !procType.IsAbstract)
                 {

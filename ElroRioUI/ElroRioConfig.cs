@@ -63,7 +63,7 @@ namespace ElroRioUI
             // under every tab, including each extension's Settings; this is how the rule sees
             // them.
             tabControl1.BindingGroup = bg;
-            this.Loaded += new RoutedEventHandler(KioskConfig_Loaded);
+            this.Loaded += new RoutedEventHandler(ElroRioConfig_Loaded);
 
             // The slide show is paused while the dialog is open. Every way out that returns to the
             // kiosk resumes it: Run, Cancel and Exit.
@@ -79,7 +79,7 @@ namespace ElroRioUI
             AppConfig.Settings.TextboxFontsize = (int)e.NewValue;
         }
 
-        void KioskConfig_Loaded(object sender, RoutedEventArgs e)
+        void ElroRioConfig_Loaded(object sender, RoutedEventArgs e)
         {
             // Begin Editing to make Undo possible
             bg.BeginEdit();
@@ -253,12 +253,12 @@ namespace ElroRioUI
             bool isValid = true;
             // On failure, errorMessage holds the message from the check that stopped the loop.
             string errorMessage = "";
-            List<IValidateSettings> vse = new List<IValidateSettings>();
+            List<IValidateSettings> boundSettings = new List<IValidateSettings>();
             foreach (var n in bg.Items)
             {
                 if (n is IValidateSettings)
                 {
-                    vse.Add(n as IValidateSettings);
+                    boundSettings.Add(n as IValidateSettings);
                     if ((n as IValidateSettings).Validate(bg, ref errorMessage) == false)
                     {
                         isValid = false;
@@ -271,7 +271,7 @@ namespace ElroRioUI
                 // The second pass only runs if the first one passes. Settings that are bound but
                 // do not derive from ExtensionSettings are not excluded, so they may also be
                 // checked here.
-                var settingsInUI = vse.OfType<ExtensionSettings>();
+                var settingsInUI = boundSettings.OfType<ExtensionSettings>();
                 
                 foreach (var pxSettings in PhotoLib.PhotoProcessor.AllProcessors.Select(p=>p.Settings).Except(settingsInUI))
                 {

@@ -65,9 +65,9 @@ namespace ElroRioUI
 
                 // Each processor gets a one-element set holding just this photo; when the value is
                 // null the set holds a single null.
-                foreach (IPhotoProcessor processFolder in PhotoProcessor.AllProcessors)
+                foreach (IPhotoProcessor processor in PhotoProcessor.AllProcessors)
                 {
-                    processFolder.CurrentPhotoSet = new Photo[] { value };
+                    processor.CurrentPhotoSet = new Photo[] { value };
                 }
 
                 try
