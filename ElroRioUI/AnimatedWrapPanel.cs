@@ -21,7 +21,6 @@ namespace ElroRioUI
                     double.PositiveInfinity);
 
             double rowWidth = 0;
-            double maxWidth = 0;
             double maxHeight = 0;
             double totalHeight = 0;
 
@@ -51,12 +50,10 @@ namespace ElroRioUI
             // Add the last row to the scheme.
             totalHeight += maxHeight;
 
-            // Specify the sie that the wrap panel needs to fit all child elemnts.
-            Size size = new Size(
+            // Specify the size that the wrap panel needs to fit all child elements.
+            return new Size(
                     double.IsPositiveInfinity(availableSize.Width) ? rowWidth : availableSize.Width,
                     double.IsPositiveInfinity(availableSize.Height) ? totalHeight : availableSize.Height);
-
-            return size;
         }
 
         protected override Size ArrangeOverride(Size finalSize)

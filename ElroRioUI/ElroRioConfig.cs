@@ -34,7 +34,7 @@ namespace ElroRioUI
             topGrid.DataContext = AppConfig.Settings;
             // The slider gets its value from settings before its ValueChanged handler is hooked
             // up, so setting it here writes nothing back.
-            SliderTextboxFontsize.Value = (double)AppConfig.Settings.TextboxFontsize;
+            SliderTextboxFontsize.Value = AppConfig.Settings.TextboxFontsize;
             buttonBackColor.Click += new RoutedEventHandler(buttonBackColor_Click);
             buttonTextColor.Click += new RoutedEventHandler(buttonTextColor_Click);
             buttonRun.Click += new RoutedEventHandler(buttonRun_Click);

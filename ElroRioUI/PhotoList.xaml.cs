@@ -142,7 +142,7 @@ namespace ElroRioUI
 
 				File.Copy(fromPath, newFile);
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 
 			}
@@ -282,7 +282,7 @@ namespace ElroRioUI
 						using (var st = new FileStream(thumbFile, FileMode.OpenOrCreate))
 						{
 							var ffMpeg = new NReco.VideoConverter.FFMpegConverter();
-							ffMpeg.GetVideoThumbnail(p, st, (float)AppConfig.Settings.ThumbnailIndex);
+							ffMpeg.GetVideoThumbnail(p, st, AppConfig.Settings.ThumbnailIndex);
 						}
 						ph.IsVideo = true;
 						ph.ThumbImage = thumbFile;
@@ -616,7 +616,7 @@ namespace ElroRioUI
 
 				}
 			}
-			catch (System.Exception ex)
+			catch (System.Exception)
 			{
 
 			}
@@ -648,7 +648,7 @@ namespace ElroRioUI
 
 				}
 			}
-			catch (System.Exception ex)
+			catch (System.Exception)
 			{
 
 			}
@@ -658,7 +658,7 @@ namespace ElroRioUI
 		{
 			var reached = false;
 			var count = 0;
-			var lastLength = (long)0;
+			long lastLength = 0;
 			var lengthReported = false;
 			var pollMillisecs = 100;
 			// Polling a 600 second cap every 100 ms gives maxPolls = 600 * 1000 / 100 = 6000.
@@ -762,7 +762,7 @@ namespace ElroRioUI
 				   delPhoto.DisplayImage = null;
 			   }));
 			}
-			catch (System.Exception eg)
+			catch (System.Exception)
 			{
 
 			}
@@ -815,7 +815,7 @@ namespace ElroRioUI
 						using (var st = new FileStream(thumbFile, FileMode.OpenOrCreate))
 						{
 							var ffMpeg = new NReco.VideoConverter.FFMpegConverter();
-							ffMpeg.GetVideoThumbnail(e.FullPath, st, (float)AppConfig.Settings.ThumbnailIndex);
+							ffMpeg.GetVideoThumbnail(e.FullPath, st, AppConfig.Settings.ThumbnailIndex);
 						}
 						newPhoto.IsVideo = true;
 						newPhoto.ThumbImage = thumbFile;
@@ -980,24 +980,16 @@ namespace ElroRioUI
 		/// </summary>
 		public bool HasPhotoWithPath(string path)
 		{
-			var hasPhoto = false;
 			lock (this)
-				hasPhoto = Photos.Any(p => string.Compare(p.FullPath, path, true) == 0);
-			return hasPhoto;
+				return Photos.Any(p => string.Compare(p.FullPath, path, true) == 0);
 		}
 
 		public int NumberOfPhotos
 		{
 			get
 			{
-				var res = 0;
 				lock (this)
-				{
-					res = images.Count;
-
-				}
-				return res;
-
+					return images.Count;
 			}
 		}
 
