@@ -29,22 +29,22 @@ namespace ElroRio
                     System.Reflection.Assembly.GetEntryAssembly().Location
                     );
                 eulaPath = System.IO.Path.Combine(eulaPath, "Images", "EULA.txt");
-                Stream EulaStream = null;
+                Stream eulaStream;
                 // A copy of EULA.txt in an Images folder next to the executable overrides the
                 // built-in resource.
                 if ( File.Exists(eulaPath) )
                 {
-                    EulaStream = File.OpenRead(eulaPath);
+                    eulaStream = File.OpenRead(eulaPath);
                 }
                 else
                 {
-                    EulaStream = Application.GetResourceStream(new System.Uri("Images/EULA.txt", System.UriKind.Relative)).Stream;
+                    eulaStream = Application.GetResourceStream(new System.Uri("Images/EULA.txt", System.UriKind.Relative)).Stream;
                 }
                 string eulaText = "";
-                if (EulaStream != null)
+                if (eulaStream != null)
                 {
                     // The text is read as UTF-8. Disposing the reader also closes the stream.
-                    using (System.IO.TextReader textReader = new System.IO.StreamReader(EulaStream, System.Text.Encoding.UTF8))
+                    using (System.IO.TextReader textReader = new System.IO.StreamReader(eulaStream, System.Text.Encoding.UTF8))
                     {
                         eulaText = textReader.ReadToEnd();
                     }

@@ -374,7 +374,7 @@ namespace PhotoInkProcessor
 
             xWheel.Visibility = Visibility.Visible;
             ((Storyboard)this.Resources["wheelAnim"]).Begin();
-            // Gererate a new file name with "_i" suffix.
+            // Generate a new file name with "_i" suffix.
             Photo photo = this.DataContext as Photo;
             string oldName = photo.FullPath;
             string dir = System.IO.Path.GetDirectoryName(oldName);
