@@ -358,14 +358,7 @@ namespace ElroRioUI
             int maxWidth = (int)constraint.Width - 550; // magic margin constant
             int maxHeight = (int)constraint.Height - 200;
 
-            int rotate = AppConfig.Settings.ImageRotation;
-            string secondary = AppConfig.Settings.FolderToWatch2.Trim().ToLower();
-            // Photos whose path contains FolderToWatch2, compared case-insensitively, use the
-            // second rotation; a blank setting skips the check.
-            if (!string.IsNullOrEmpty(secondary) && CurrentPhoto != null && CurrentPhoto.FullPath.ToLower().Contains(secondary))
-            {
-                rotate = AppConfig.Settings.ImageRotation2;
-            }
+            int rotate = AppConfig.Settings.GetRotation(CurrentPhoto);
 
 
             // need this because the properties don't set until after the resize due to the animation

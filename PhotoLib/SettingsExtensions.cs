@@ -17,12 +17,20 @@ namespace PhotoLib
         }
 
         /// <summary>
-        /// The rotation that the settings' AppConfig gives the photo's folder: ImageRotation2 for
-        /// a photo in FolderToWatch2, else ImageRotation.
+        /// The rotation that the settings' AppConfig gives the photo's folder.
         /// </summary>
         public static int GetRotation(this IExtensionSettings settings, Photo photo)
         {
-            IAppConfig config = settings.AppConfig;
+            return settings.AppConfig.GetRotation(photo);
+        }
+
+        /// <summary>
+        /// The rotation of the photo's folder: ImageRotation2 for a photo whose path contains
+        /// FolderToWatch2, compared without regard to case, else ImageRotation. A blank
+        /// FolderToWatch2 or no photo gives ImageRotation.
+        /// </summary>
+        public static int GetRotation(this IAppConfig config, Photo photo)
+        {
             string secondary = config.FolderToWatch2.Trim().ToLower();
             if (!string.IsNullOrEmpty(secondary) && photo != null && photo.FullPath.ToLower().Contains(secondary))
                 return config.ImageRotation2;
